@@ -9,7 +9,6 @@ using System.Net.Mail;
 using System.IO;
 using System.Web.Configuration;
 using System.Data.Odbc;
-using Excel;
 using WELTAZO;
 
 public static class Mail
@@ -18,7 +17,7 @@ public static class Mail
     /// Sends one HTML mail with an optional file attachment. It returns false on any send failure
     /// and never throws from Send.
     /// </summary>
-    public static bool SendMail(string fromAddress, string toAddress, string subject, string body, string host, int port, string Password, string filePath)
+    public static bool SendMail(string fromAddress, string toAddress, string subject, string body, string host, int port, string Password, string filePath = null)
 	{
         bool result = false;
 		MailMessage msg = new MailMessage();

@@ -13,7 +13,7 @@ namespace ObleDor
     [WebService(Namespace = "http://tempuri.org/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
     [ToolboxItem(false)]
-    public class Service1 : System.Web.Services.WebService
+    public partial class Service1 : System.Web.Services.WebService
     {
         public int MasRecID = 0;
 
