@@ -1,3 +1,4 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -18,6 +19,8 @@ static class Soap
         var body = new XElement(XName.Get(method, ns));
         for (int i = 0; i < args.Length; i += 2)
         {
+            if (args[i + 1] is IList items)
+                for (int j = 0; j < items.Count; j++) items[j] = Filled(items[j]);
             var doc = new XDocument();
             using (var w = doc.CreateWriter())
                 new XmlSerializer(args[i + 1].GetType(), new XmlRootAttribute((string)args[i]) { Namespace = ns }).Serialize(w, args[i + 1]);
@@ -43,5 +46,13 @@ static class Soap
         }
         var result = response.Descendants(XName.Get(method + "Result", ns)).Single();
         return (T)new XmlSerializer(typeof(T), new XmlRootAttribute(method + "Result") { Namespace = ns }).Deserialize(result.CreateReader());
+    }
+
+    /// <summary>A partner sends every field: the text fields left null go as empty text.</summary>
+    static object Filled(object item)
+    {
+        foreach (var field in item.GetType().GetFields())
+            if (field.FieldType == typeof(string) && field.GetValue(item) == null) field.SetValue(item, "");
+        return item;
     }
 }

@@ -31,6 +31,7 @@ class Session
     static readonly ConcurrentDictionary<string, Procedure> Procedures = new(StringComparer.OrdinalIgnoreCase);
     static readonly ConcurrentDictionary<string, string> ColumnNames = new(StringComparer.OrdinalIgnoreCase);
 
+    static readonly object NotSupplied = new();
     readonly NetworkStream stream;
     NpgsqlConnection pg;
     NpgsqlTransaction transaction;
@@ -204,8 +205,9 @@ class Session
         {
             int argLength = d[pos++];
             string argName = Tds.ReadUnicode(d, ref pos, argLength);
-            pos++; // status flags
-            args.Add((argName, Tds.ReadValue(d, ref pos)));
+            bool byDefault = (d[pos++] & 0x02) != 0; // a parameter whose value is null, not DBNull
+            object value = Tds.ReadValue(d, ref pos);
+            args.Add((argName, byDefault ? NotSupplied : value));
         }
         if (name == null)
         {
@@ -294,6 +296,7 @@ class Session
         string text = Translator.Translate(fragment, tokens, name =>
         {
             if (!vars.TryGetValue(name, out var value)) throw new SqlError($"Must declare the scalar variable \"{name}\".");
+            if (value == NotSupplied) throw new SqlError($"The parameterized query expects the parameter '{name}', which was not supplied.");
             if (!numbers.TryGetValue(name, out int n))
             {
                 bound.Add(value);
