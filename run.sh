@@ -15,6 +15,7 @@ setup() {
 
 build() {
     dotnet build "$top/002_ObleDor/ObleDor.csproj" -nologo -v q
+    dotnet build "$top/001_WELTAZO/example/Example.csproj" -nologo -v q
     dotnet build "$top/stubs/SqlServer/SqlServer.csproj" -nologo -v q
 }
 

@@ -30,7 +30,8 @@ namespace WELTAZO
         {
             if (CurrentDataBase == null)
             {
-                CurrentDataBase = new DataBase();
+                CurrentDataBase = new DataBase(ConnectionString);
+                CurrentDataBase.OpenConnection();
             }
             CurrentDataBase.BeginTransaction(IsolationLevel.ReadUncommitted);
         }
