@@ -143,24 +143,25 @@ public class SendTests
     static string SendExtraService(string pass, bool bad) => Soap.Call<string>(Soap.TVWebService, "SendExtraService",
         "ExtSrvParams", L(TvExtra(25), TvExtra(-1, bad)), "UserCode", "SUP1", "UserPass", pass);
 
-    // Each send method, the table it writes, the rows that two items give there, and its mail's subject.
-    static readonly Dictionary<string, (Func<string, bool, string> Send, string Table, int Rows, string Subject)> Methods =
-        new Dictionary<string, (Func<string, bool, string>, string, int, string)>
+    // Each send method, the table it writes, a row that two items leave there, and its mail's subject.
+    static readonly Dictionary<string, (Func<string, bool, string> Send, string Table, string Row, string Subject)> Methods =
+        new Dictionary<string, (Func<string, bool, string>, string, string, string)>
     {
-        ["SeldarioFiyatGonder"] = ((string p, bool b) => SeldarioFiyatGonder(p, b), "SeldarioHotCont", 2, "New Hotel Contract for Sea View"),
-        ["AksFiyatGonder"] = (AksFiyatGonder, "SeldarioHotCont", 2, "New Hotel SPO for Sea View"),
-        ["StopSaleSend"] = (StopSaleSend, "SeldarioHotStopSale", 2, "New Stop Sale for Sea View"),
-        ["OtherSpoSend"] = (OtherSpoSend, "SeldarioHotOtherSPO", 2, "New Hotel SPO for Sea View"),
-        ["ExtSrvSend"] = (ExtSrvSend, "SeldarioHotExtSrv", 2, "New Hotel Extra Service for Sea View"),
-        ["HotelMinStaySend"] = (HotelMinStaySend, "SeldarioHotRest", 2, "New Hotel Min Stay for Sea View"),
-        ["AllotmentSend"] = (AllotmentSend, "SeldarioHotAllotExt", 2, "New Hotel Allotment for Sea View"),
-        ["HotelFacilitySend"] = (HotelFacilitySend, "SeldarioHotFac", 2, "New Hotel Facility for Sea View"),
-        ["HotelRoomFacilitySend"] = (HotelRoomFacilitySend, "SeldarioHotRoomFac", 2, "New Hotel Room Facility for Sea View"),
-        ["SendContractPrice"] = (SendContractPrice, "SeldarioHotCont", 2, "New Hotel Contract for Sea View"),
-        ["SendHotelSpo"] = (SendHotelSpo, "SeldarioHotCont", 2, "New Hotel SPO for Sea View"),
-        ["SendOtherSpo"] = (SendOtherSpo, "SeldarioHotOtherSPO", 2, "New Hotel SPO for Sea View"),
-        ["SendStopSale"] = (SendStopSale, "SeldarioHotStopSale", 2, "New Stop Sale for Sea View"),
-        ["SendExtraService"] = (SendExtraService, "SeldarioHotExtSrv", 2, "New Hotel Extra Service for Sea View"),
+        ["SeldarioFiyatGonder"] = ((string p, bool b) => SeldarioFiyatGonder(p, b), "SeldarioHotCont", "Room = 'STD' AND Adult = 50.5 AND ExtBed IS NULL", "New Hotel Contract for Sea View"),
+        ["AksFiyatGonder"] = (AksFiyatGonder, "SeldarioHotCont", "Room = 'SUP' AND Adult = 60 AND SalePer = -2", "New Hotel SPO for Sea View"),
+        ["StopSaleSend"] = (StopSaleSend, "SeldarioHotStopSale", "SeldarioRoom = 'PSTD' AND AllotTypeChk = 'N' AND Remark = 'closed'", "New Stop Sale for Sea View"),
+        ["OtherSpoSend"] = (OtherSpoSend, "SeldarioHotOtherSPO", "Price = 30 AND EBSellPer = 10 AND XStay IS NULL", "New Hotel SPO for Sea View"),
+        ["ExtSrvSend"] = (ExtSrvSend, "SeldarioHotExtSrv", "AdlPrice = 25 AND ChdAge2 = 12 AND ChdPrice IS NULL", "New Hotel Extra Service for Sea View"),
+        ["HotelMinStaySend"] = (HotelMinStaySend, "SeldarioHotRest", "MinStay = -1 AND SeldarioRoom = 'STD'", "New Hotel Min Stay for Sea View"),
+        // The code stores the room under SeldarioAccom and the accommodation under SeldarioRoom.
+        ["AllotmentSend"] = (AllotmentSend, "SeldarioHotAllotExt", "SeldarioAccom = 'STD' AND SeldarioRoom = 'DBL' AND AllotCount IS NULL", "New Hotel Allotment for Sea View"),
+        ["HotelFacilitySend"] = (HotelFacilitySend, "SeldarioHotFac", "FacName = 'Spa' AND PartNr = 1", "New Hotel Facility for Sea View"),
+        ["HotelRoomFacilitySend"] = (HotelRoomFacilitySend, "SeldarioHotRoomFac", "SeldarioRoom = 'STD' AND FacName = 'TV'", "New Hotel Room Facility for Sea View"),
+        ["SendContractPrice"] = (SendContractPrice, "SeldarioHotCont", "Room = 'SUP' AND Adult IS NULL AND ExtBed IS NULL", "New Hotel Contract for Sea View"),
+        ["SendHotelSpo"] = (SendHotelSpo, "SeldarioHotCont", "Room = 'STD' AND Adult = 50 AND SalePer IS NULL", "New Hotel SPO for Sea View"),
+        ["SendOtherSpo"] = (SendOtherSpo, "SeldarioHotOtherSPO", "Price = 30 AND XStay IS NULL", "New Hotel SPO for Sea View"),
+        ["SendStopSale"] = (SendStopSale, "SeldarioHotStopSale", "SeldarioRoom = 'SUP' AND AllotTypeChk = 'Y' AND PubDate IS NULL", "New Stop Sale for Sea View"),
+        ["SendExtraService"] = (SendExtraService, "SeldarioHotExtSrv", "AdlPrice = 25 AND MinStay = 2", "New Hotel Extra Service for Sea View"),
     };
 
     public static IEnumerable<object[]> MethodNames => Methods.Keys.Select(k => new object[] { k });
@@ -170,12 +171,16 @@ public class SendTests
     {
         var smtp = new Smtp();
         Assert.Equal("OK", Methods[method].Send("pw", false));
-        Assert.Equal(Methods[method].Rows, Rows("SELECT * FROM " + Methods[method].Table).Rows.Count);
+        Assert.Equal(2, Rows("SELECT * FROM " + Methods[method].Table).Rows.Count);
+        Assert.Single(Rows("SELECT * FROM " + Methods[method].Table + " WHERE " + Methods[method].Row).Rows);
+        // Detail rows carry the identity of their header.
+        Assert.Empty(Rows("SELECT * FROM SeldarioHotCont WHERE MasRecID NOT IN (SELECT RecID FROM SeldarioHotContHeader)").Rows);
         // A stop sale is mailed for each item, the others once for the batch.
         var mails = smtp.Messages.Where(m => m.Contains("Subject: " + Methods[method].Subject)).ToList();
         Assert.Equal(Methods[method].Table == "SeldarioHotStopSale" ? 2 : 1, mails.Count);
         string mail = mails[0];
-        Assert.Contains("To: admin1@example.com, admin2@example.com", mail);
+        // StopSaleSend tells those who import stop sales; the others the system admins.
+        Assert.Contains(method == "StopSaleSend" ? "To: import@example.com" : "To: admin1@example.com, admin2@example.com", mail);
         Assert.Contains("Sea View", mail);
     }
 

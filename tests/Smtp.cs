@@ -12,13 +12,13 @@ class Smtp
     readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
     public readonly List<string> Messages = new List<string>();
 
-    public Smtp(string admins = "admin1@example.com;admin2@example.com")
+    public Smtp()
     {
         listener.Start();
         new Thread(Serve) { IsBackground = true }.Start();
         Db.Run("UPDATE ParamSystem SET SMTPServer = '127.0.0.1', SMTPPort = " + ((IPEndPoint)listener.LocalEndpoint).Port +
-               ", SMTPAccount = 'robot@example.com', SMTPPass = 'secret', SystemAdminMails = '" + admins +
-               "', SejourImportNotificationMails = '" + admins + "'");
+               ", SMTPAccount = 'robot@example.com', SMTPPass = 'secret', " +
+               "SystemAdminMails = 'admin1@example.com;admin2@example.com', SejourImportNotificationMails = 'import@example.com'");
     }
 
     void Serve()

@@ -135,7 +135,7 @@ class Translator : TSqlConcreteFragmentVisitor
     public override void Visit(FunctionCall node)
     {
         string name = node.FunctionName.Value.ToUpperInvariant();
-        if ((name == "DATEADD" || name == "DATEDIFF") && node.Parameters.Count > 0 && node.Parameters[0] is not StringLiteral)
+        if (name == "DATEADD" && node.Parameters.Count > 0 && node.Parameters[0] is not StringLiteral)
         {
             var part = node.Parameters[0];
             Blank(part.FirstTokenIndex, part.LastTokenIndex);
