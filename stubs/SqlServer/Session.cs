@@ -273,7 +273,7 @@ class Session
         var aliases = new List<string>();
         if (statement is CreateTableStatement create)
             foreach (var column in create.Definition.ColumnDefinitions)
-                ColumnNames[column.ColumnIdentifier.Value] = column.ColumnIdentifier.Value;
+                ColumnNames[database + "|" + column.ColumnIdentifier.Value] = column.ColumnIdentifier.Value;
         var result = Query(Translate(statement, tokens, vars, out var values, aliases), values);
         ushort command = statement switch
         {
@@ -400,7 +400,7 @@ class Session
         var columns = result.Columns.Select((c, i) =>
         {
             string name = aliases.FirstOrDefault(a => string.Equals(a, c.Name, StringComparison.OrdinalIgnoreCase))
-                          ?? ColumnNames.GetValueOrDefault(c.Name, c.Name);
+                          ?? ColumnNames.GetValueOrDefault(database + "|" + c.Name, c.Name);
             int scale = c.Scale;
             if (c.Type == "numeric" && scale < 0)
                 scale = result.Rows.Select(r => r[i] is decimal d ? d.Scale : 0).DefaultIfEmpty(0).Max();
