@@ -65,6 +65,7 @@ case "${1:-}" in
     start)
         build
         trap stop_all EXIT
+        trap 'exit 130' INT TERM
         start_all
         echo "serving http://127.0.0.1:8080/Service1.asmx and /TVWebService.asmx; Ctrl-C stops"
         wait
