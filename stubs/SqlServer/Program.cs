@@ -16,7 +16,7 @@ using (var admin = Session.Open("postgres"))
         var (name, schema) = (arg[..arg.IndexOf('=')], arg[(arg.IndexOf('=') + 1)..]);
         foreach (var sql in new[] { $"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", $"CREATE DATABASE \"{name}\"", $"ALTER DATABASE \"{name}\" SET search_path = dbo, public" })
             new NpgsqlCommand(sql, admin).ExecuteNonQuery();
-        Session.Databases[name] = schema;
+        Session.Databases.Add(name);
         using var pg = Session.Open(name);
         new NpgsqlCommand(support, pg).ExecuteNonQuery();
         new Session(pg, name).RunBatch(File.ReadAllText(schema), new Dictionary<string, object>());

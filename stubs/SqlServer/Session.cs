@@ -27,7 +27,7 @@ class ResultSet
 class Session
 {
     public static string PostgresConnection;
-    public static readonly ConcurrentDictionary<string, string> Databases = new(StringComparer.OrdinalIgnoreCase);
+    public static readonly List<string> Databases = new();
     static readonly ConcurrentDictionary<string, Procedure> Procedures = new(StringComparer.OrdinalIgnoreCase);
     static readonly ConcurrentDictionary<string, string> ColumnNames = new(StringComparer.OrdinalIgnoreCase);
 
@@ -98,7 +98,7 @@ class Session
         packetSize = BitConverter.ToInt32(d, 8);
         int pos = BitConverter.ToUInt16(d, 68);
         string requested = Tds.ReadUnicode(d, ref pos, BitConverter.ToUInt16(d, 70));
-        database = Databases.Keys.FirstOrDefault(k => string.Equals(k, requested, StringComparison.OrdinalIgnoreCase));
+        database = Databases.FirstOrDefault(k => string.Equals(k, requested, StringComparison.OrdinalIgnoreCase));
         if (database == null)
         {
             output.Error($"Cannot open database \"{requested}\" requested by the login. The login failed.", 4060);
