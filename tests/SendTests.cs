@@ -181,7 +181,8 @@ public class SendTests
         string mail = mails[0];
         // StopSaleSend tells those who import stop sales; the others the system admins.
         Assert.Contains(method == "StopSaleSend" ? "To: import@example.com" : "To: admin1@example.com, admin2@example.com", mail);
-        Assert.Contains("Sea View", mail);
+        Assert.Contains("<b>Sea View</b>", mail);
+        if (!method.Contains("Facility")) Assert.Contains("01.05.2025 - 31.10.2025", mail);
     }
 
     [Theory, MemberData(nameof(MethodNames))]
