@@ -130,6 +130,7 @@ class Session
     void Request(byte type, byte status, byte[] data)
     {
         doneToken = type == Tds.Rpc ? Tds.TokenDoneInProc : Tds.TokenDone;
+        byte last = type == Tds.Rpc ? Tds.TokenDoneProc : Tds.TokenDone;
         try
         {
             if ((status & Tds.StatusResetConnection) != 0)
@@ -148,12 +149,12 @@ class Session
                 TransactionRequest(data, pos);
             else
                 throw new SqlError($"TDS packet type {type} is not served by this stand-in");
-            output.Done(type == Tds.Rpc ? Tds.TokenDoneProc : Tds.TokenDone, 0, 0, 0);
+            output.Done(last, 0, 0, 0);
         }
         catch (Exception e) when (e is SqlError or PostgresException or NotSupportedException)
         {
             output.Error(e is PostgresException p ? p.MessageText : e.Message);
-            output.Done(type == Tds.Rpc ? Tds.TokenDoneProc : Tds.TokenDone, Tds.DoneError, 0, 0);
+            output.Done(last, Tds.DoneError, 0, 0);
         }
     }
 
