@@ -119,8 +119,8 @@ public class ReservationTests
     public void UpdSendSuppLogsTheAccountFor0970801()
     {
         Db.Run("UPDATE ParamSystem SET CustomRegID = '0970801'");
-        Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdSendSupp", "ResNo", "srv,db,user,10.0.0.1|||R0001", "UserCode", "SUP1", "UserPass", "pw"));
-        Assert.Equal(new object[] { "srv", "db", "user", "10.0.0.1", "R0001" }, Db.Rows("SELECT ServerName, DataBaseName, UserName, IpAddr, ResNo FROM UpdSendSuppLog").Rows[0].ItemArray);
-        Assert.Equal("S", Db.Column("SELECT SendInComing FROM ResMain WHERE ResNo = 'R0001'")[0]);
+        Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdSendSupp", "ResNo", "srv,db,user,10.0.0.1|||R0001,R0002", "UserCode", "SUP1", "UserPass", "pw"));
+        Assert.Equal(new object[] { "srv", "db", "user", "10.0.0.1", "R0001,R0002" }, Db.Rows("SELECT ServerName, DataBaseName, UserName, IpAddr, ResNo FROM UpdSendSuppLog").Rows[0].ItemArray);
+        Assert.Equal(new object[] { "S", "S", DBNull.Value }, Db.Column("SELECT SendInComing FROM ResMain ORDER BY ResNo"));
     }
 }

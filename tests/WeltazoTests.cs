@@ -45,7 +45,7 @@ public class WeltazoTests
         {
             Assert.Equal(new object[] { "B" }, Codes(db.ExecuteDataTable("SELECT Code FROM WeltazoItem WHERE Name = @Name", new DataBaseParameter("@Name", "Bread"))));
             Assert.Equal(new object[] { "B", "C" }, Codes(db.ExecuteSPDataTable("WeltazoItemsFrom", new DataBaseParameter("@MinPrice", 2m))));
-            Assert.Equal(3L, db.ExecuteScalar("SELECT COUNT(*) FROM WeltazoItem", CommandType.Text));
+            Assert.Equal(3, (int)db.ExecuteScalar("SELECT COUNT(*) FROM WeltazoItem", CommandType.Text));
             db.Parameters.Add("@Min", new DataBaseParameter("@Min", 2m));
             Assert.Equal(new object[] { "B", "C" }, Codes(db.ExecuteDataTable("SELECT Code, Price FROM WeltazoItem WHERE Price >= @Min ORDER BY Code")));
             Assert.Equal(new object[] { "B", "C" }, Codes(db.ExecuteDataset1("SELECT Code FROM WeltazoItem WHERE Price >= @Min ORDER BY Code").Tables[0]));
@@ -56,22 +56,29 @@ public class WeltazoTests
                 while (reader.Read()) names.Add(reader.GetString(0));
                 Assert.Equal(new[] { "Bread", "Cheese" }, names);
             }
+            decimal id = (decimal)db.ExecuteAndGetIdentity("INSERT INTO WeltazoItem (Code) VALUES (@Code)", new DataBaseParameter("@Code", "D"));
+            Assert.Equal(id, (int)db.ExecuteScalar("SELECT ID FROM WeltazoItem WHERE Code = 'D'"));
         }
     }
 
     [Fact]
     public void ARollbackLeavesNothingAndACommitKeepsIt()
     {
-        using (var db = Open())
-        {
-            db.BeginTransaction(IsolationLevel.ReadCommitted);
-            db.ExecuteNoneQuery("INSERT INTO WeltazoItem (Code) VALUES (@Code)", new DataBaseParameter("@Code", "R"));
-            db.RollBackTransaction();
-            db.BeginTransaction(IsolationLevel.ReadCommitted);
-            Assert.Equal(1, db.ExecuteNoneQuery("INSERT INTO WeltazoItem (Code) VALUES (@Code)", new DataBaseParameter("@Code", "K")));
-            db.CommitTransaction();
-        }
-        Assert.Equal(new object[] { "A", "B", "C", "K" }, Db.Column("SELECT Code FROM WeltazoItem ORDER BY Code"));
+        foreach (bool commit in new[] { false, true })
+            using (var db = Open())
+            {
+                db.BeginTransaction(IsolationLevel.ReadCommitted);
+                Assert.Equal(1, db.ExecuteNoneQuery("INSERT INTO WeltazoItem (Code) VALUES (@Code)", new DataBaseParameter("@Code", "K")));
+                int id;
+                using (var reader = db.ExecuteReader("SELECT ID FROM WeltazoItem WHERE Code = @Code", new DataBaseParameter("@Code", "K")))
+                {
+                    Assert.True(reader.Read());
+                    id = reader.GetInt32(0);
+                }
+                Assert.True(db.UpdateRecord("WeltazoItem", new Dictionary<string, DataBaseParameter> { ["Name"] = new DataBaseParameter("@Name", "Kiwi") }, "ID", id));
+                if (commit) db.CommitTransaction(); else db.RollBackTransaction();
+            }
+        Assert.Equal(new object[] { "Apple", "Bread", "Cheese", "Kiwi" }, Db.Column("SELECT Name FROM WeltazoItem ORDER BY Name"));
     }
 
     [Fact]
@@ -89,15 +96,13 @@ public class WeltazoTests
     public void BusinessBaseLoadsOneRowEachWay()
     {
         object bread = Db.Column("SELECT ID FROM WeltazoItem WHERE Code = 'B'")[0];
-        var byKey = new Item(bread);
-        byKey.Load();
-        Assert.Equal("Bread", byKey.Name);
-        var byField = new Item();
-        byField.Load("Code", "C");
-        Assert.Equal("Cheese", byField.Name);
-        var bySql = new Item();
-        bySql.Load("SELECT * FROM WeltazoItem WHERE Price < 2");
-        Assert.Equal("Apple", bySql.Name);
+        var item = new Item(bread);
+        item.Load("SELECT * FROM WeltazoItem WHERE Price < 2");
+        Assert.Equal("Apple", item.Name);
+        item.Load();
+        Assert.Equal("Bread", item.Name);
+        item.Load("Code", "C");
+        Assert.Equal("Cheese", item.Name);
         var table = new Item().GetTable(new List<string> { "ID", "Code", "Name" }, "Price > 2");
         Assert.Equal(2, table.Rows.Count);
         var fromRow = new Item();

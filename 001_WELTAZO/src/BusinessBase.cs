@@ -87,6 +87,7 @@ namespace WELTAZO
             {
                 CurrentDataBase.CloseConnection();
                 CurrentDataBase.Dispose();
+                CurrentDataBase = null;
             }
 
             this.LastErrorMessage = "";
@@ -115,6 +116,7 @@ namespace WELTAZO
             {
                 CurrentDataBase.CloseConnection();
                 CurrentDataBase.Dispose();
+                CurrentDataBase = null;
             }
 
             this.LastErrorMessage = "";
@@ -136,6 +138,7 @@ namespace WELTAZO
             {
                 CurrentDataBase.CloseConnection();
                 CurrentDataBase.Dispose();
+                CurrentDataBase = null;
             }
 
             this.LastErrorMessage = "";

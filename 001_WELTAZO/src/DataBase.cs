@@ -304,6 +304,11 @@ namespace WELTAZO
                 }
             }
 
+            if (this.Transaction != null)
+            {
+                command.Transaction = this.Transaction;
+            }
+
             SqlDataReader dr = command.ExecuteReader();
 
             command.Dispose();
@@ -324,6 +329,11 @@ namespace WELTAZO
                 }
             }
 
+            if (this.Transaction != null)
+            {
+                command.Transaction = this.Transaction;
+            }
+
             SqlDataReader dr = command.ExecuteReader();
 
             command.Dispose();
@@ -337,6 +347,11 @@ namespace WELTAZO
             foreach (DataBaseParameter p in parameters)
             {
                 command.Parameters.Add(new SqlParameter(p.ParameterName, p.Value));
+            }
+
+            if (this.Transaction != null)
+            {
+                command.Transaction = this.Transaction;
             }
 
             SqlDataReader dr = command.ExecuteReader();
@@ -353,6 +368,11 @@ namespace WELTAZO
             foreach (DataBaseParameter p in parameters)
             {
                 command.Parameters.Add(new SqlParameter(p.ParameterName, p.Value));
+            }
+
+            if (this.Transaction != null)
+            {
+                command.Transaction = this.Transaction;
             }
 
             SqlDataReader dr = command.ExecuteReader();
@@ -639,7 +659,10 @@ namespace WELTAZO
 
             sql = sql.Substring(0, sql.Length - 1);
             sql = sql + " Where " + primaryKeyField + " = " + privaryKeyValue.ToString();
-            this.OpenConnection();
+            if (this.connection == null || this.connection.State != ConnectionState.Open)
+            {
+                this.OpenConnection();
+            }
             command.CommandText = sql;
             command.Connection = this.connection;
 

@@ -53,7 +53,7 @@ CREATE TABLE ResServiceExt (RecID int IDENTITY(1,1) PRIMARY KEY, ResNo nvarchar(
     NetPrice decimal(18,2), NetCur nvarchar(5), StatSer int, StatConf int, StatConfDate datetime)
 CREATE TABLE ResConExt (ResNo nvarchar(10), ServiceID int, CustNo int)
 CREATE TABLE UpdSendSuppLog (ServerName nvarchar(100), DataBaseName nvarchar(100), UserName nvarchar(100), IpAddr nvarchar(50),
-    ResNo nvarchar(10))
+    ResNo nvarchar(max))
 CREATE TABLE SupConfLog (Supplier nvarchar(10), ServiceID int, ResNo nvarchar(10), ConfDate datetime, SejourConfStat nvarchar(1))
 CREATE TABLE DocReportTmp (RecID int IDENTITY(1,1) PRIMARY KEY, ResNo nvarchar(10), DocType int, Status int, CrtDate datetime,
     CrtUser nvarchar(10), CrtAgency nvarchar(10))

@@ -135,6 +135,8 @@ class Translator : TSqlConcreteFragmentVisitor
     public override void Visit(FunctionCall node)
     {
         string name = node.FunctionName.Value.ToUpperInvariant();
+        if (name == "COUNT")
+            Add(node.LastTokenIndex, "::integer"); // SQL Server's COUNT is an int
         if (name == "DATEADD" && node.Parameters.Count > 0 && node.Parameters[0] is not StringLiteral)
         {
             var part = node.Parameters[0];

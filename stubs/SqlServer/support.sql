@@ -35,8 +35,8 @@ CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = ss_concat);
 CREATE FUNCTION dateadd(part text, n numeric, d timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE
 AS $$ SELECT d + n * ('1 ' || part)::interval $$;
 
--- The identity that this connection inserted last; NULL before its first insert.
-CREATE FUNCTION scope_identity() RETURNS bigint LANGUAGE plpgsql VOLATILE
+-- The identity that this connection inserted last, as SQL Server's numeric(38,0); NULL before its first insert.
+CREATE FUNCTION scope_identity() RETURNS numeric LANGUAGE plpgsql VOLATILE
 AS $$ BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END $$;
 
 -- OBJECT_ID('[TempDB.][dbo.]name'): a #name is looked up among this connection's temp tables.
