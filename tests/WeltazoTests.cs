@@ -41,6 +41,7 @@ public class WeltazoTests
     [Fact]
     public void DataBaseRunsAQueryEachWay()
     {
+        new DataBase(Db.Galvoto).Dispose();
         using (var db = Open())
         {
             Assert.Equal(new object[] { "B" }, Codes(db.ExecuteDataTable("SELECT Code FROM WeltazoItem WHERE Name = @Name", new DataBaseParameter("@Name", "Bread"))));
@@ -69,6 +70,7 @@ public class WeltazoTests
             {
                 db.BeginTransaction(IsolationLevel.ReadCommitted);
                 Assert.Equal(1, db.ExecuteNoneQuery("INSERT INTO WeltazoItem (Code) VALUES (@Code)", new DataBaseParameter("@Code", "K")));
+                Assert.True(db.OpenConnection());
                 int id;
                 using (var reader = db.ExecuteReader("SELECT ID FROM WeltazoItem WHERE Code = @Code", new DataBaseParameter("@Code", "K")))
                 {
@@ -90,6 +92,7 @@ public class WeltazoTests
         Assert.Equal(id, Db.Column("SELECT ID FROM WeltazoItem WHERE Code = 'D'")[0].ToString());
         Assert.True(new DataBase(Db.Galvoto).UpdateRecord("WeltazoItem", new Dictionary<string, DataBaseParameter> { ["Name"] = new DataBaseParameter("@Name", "Figs") }, "ID", int.Parse(id)));
         Assert.Equal(new object[] { "Apple", "Bread", "Cheese", "Figs" }, Db.Column("SELECT Name FROM WeltazoItem ORDER BY Name"));
+        Assert.False(new DataBase(Db.Galvoto).UpdateRecord("WeltazoItem", new Dictionary<string, DataBaseParameter> { ["Name"] = new DataBaseParameter("@Name", "None") }, "ID", -1));
     }
 
     [Fact]
@@ -121,6 +124,8 @@ public class WeltazoTests
             parent.RegisterObject(child);
             child.Load("INSERT INTO WeltazoItem (Code, Name) VALUES ('T', 'Tea') SELECT * FROM WeltazoItem WHERE Code = 'T'");
             Assert.Equal("Tea", child.Name);
+            parent.Load("Code", "T");
+            Assert.Equal("Tea", parent.Name);
             if (commit) parent.CommitTransaction(); else parent.RollBackTransaction();
             Assert.Equal(commit ? 1 : 0, Db.Column("SELECT ID FROM WeltazoItem WHERE Code = 'T'").Length);
         }

@@ -73,21 +73,28 @@ namespace WELTAZO
             sql = "Select * from " + this.TableName + " Where " + this.PrimaryKey + " = @id";
             param = new DataBaseParameter("@id", this.PrimaryValue);
 
-            if (this.HasParent == false && CurrentDataBase == null)
+            bool ownDataBase = this.HasParent == false && CurrentDataBase == null;
+            if (ownDataBase)
             {
                 CurrentDataBase = new DataBase(ConnectionString);
                 CurrentDataBase.OpenConnection();
             }
             
 
-            ds = CurrentDataBase.ExecuteDataset(sql, param);
-            this.Row = ds.Tables[0].Rows[0];
-            ds.Dispose();
-            if (this.HasParent == false)
+            try
             {
-                CurrentDataBase.CloseConnection();
-                CurrentDataBase.Dispose();
-                CurrentDataBase = null;
+                ds = CurrentDataBase.ExecuteDataset(sql, param);
+                this.Row = ds.Tables[0].Rows[0];
+                ds.Dispose();
+            }
+            finally
+            {
+                if (ownDataBase)
+                {
+                    CurrentDataBase.CloseConnection();
+                    CurrentDataBase.Dispose();
+                    CurrentDataBase = null;
+                }
             }
 
             this.LastErrorMessage = "";
@@ -103,20 +110,27 @@ namespace WELTAZO
             param = new DataBaseParameter("@id", otherValue);
 
 
-            if (this.HasParent == false && CurrentDataBase == null)
+            bool ownDataBase = this.HasParent == false && CurrentDataBase == null;
+            if (ownDataBase)
             {
                 CurrentDataBase = new DataBase(ConnectionString);
                 CurrentDataBase.OpenConnection();
             }
 
-            ds = CurrentDataBase.ExecuteDataset(sql, param);
-            this.Row = ds.Tables[0].Rows[0];
-            ds.Dispose();
-            if (this.HasParent == false)
+            try
             {
-                CurrentDataBase.CloseConnection();
-                CurrentDataBase.Dispose();
-                CurrentDataBase = null;
+                ds = CurrentDataBase.ExecuteDataset(sql, param);
+                this.Row = ds.Tables[0].Rows[0];
+                ds.Dispose();
+            }
+            finally
+            {
+                if (ownDataBase)
+                {
+                    CurrentDataBase.CloseConnection();
+                    CurrentDataBase.Dispose();
+                    CurrentDataBase = null;
+                }
             }
 
             this.LastErrorMessage = "";
@@ -125,20 +139,27 @@ namespace WELTAZO
 
         public void Load(string sql)
         {
-            if (this.HasParent == false && CurrentDataBase == null)
+            bool ownDataBase = this.HasParent == false && CurrentDataBase == null;
+            if (ownDataBase)
             {
                 CurrentDataBase = new DataBase(ConnectionString);
                 CurrentDataBase.OpenConnection();
             }
 
-            DataSet ds = CurrentDataBase.ExecuteDataset(sql);
-            this.Row = ds.Tables[0].Rows[0];
-            ds.Dispose();
-            if (this.HasParent == false)
+            try
             {
-                CurrentDataBase.CloseConnection();
-                CurrentDataBase.Dispose();
-                CurrentDataBase = null;
+                DataSet ds = CurrentDataBase.ExecuteDataset(sql);
+                this.Row = ds.Tables[0].Rows[0];
+                ds.Dispose();
+            }
+            finally
+            {
+                if (ownDataBase)
+                {
+                    CurrentDataBase.CloseConnection();
+                    CurrentDataBase.Dispose();
+                    CurrentDataBase = null;
+                }
             }
 
             this.LastErrorMessage = "";
@@ -175,9 +196,14 @@ namespace WELTAZO
                     sql += " Where " + filter;
                 }
 
-                ds = db.ExecuteDataset(sql);
-
-                db.Dispose();
+                try
+                {
+                    ds = db.ExecuteDataset(sql);
+                }
+                finally
+                {
+                    db.Dispose();
+                }
             }
             return ds.Tables[0];
         }

@@ -64,7 +64,10 @@ namespace WELTAZO
 
         public bool OpenConnection()
         {
-            this.connection = null;
+            if (connection != null && connection.State != ConnectionState.Open)
+            {
+                this.connection = null;
+            }
             if (connection == null)
             {
                 connection = new SqlConnection(this.connectionString);
@@ -92,6 +95,11 @@ namespace WELTAZO
 
         public void CloseConnection()
         {
+            if (connection == null)
+            {
+                return;
+            }
+
             if (connection.State != ConnectionState.Closed)
             {
                 connection.Close();
@@ -165,11 +173,17 @@ namespace WELTAZO
             }
 
             SqlDataAdapter adapter = new SqlDataAdapter(command);
-            adapter.Fill(ds);
-            adapter.Dispose();
-            command.Dispose();
-            connection1.Close();
-            connection1.Dispose();
+            try
+            {
+                adapter.Fill(ds);
+            }
+            finally
+            {
+                adapter.Dispose();
+                command.Dispose();
+                connection1.Close();
+                connection1.Dispose();
+            }
             return ds;
         }
 
@@ -659,9 +673,9 @@ namespace WELTAZO
 
             sql = sql.Substring(0, sql.Length - 1);
             sql = sql + " Where " + primaryKeyField + " = " + privaryKeyValue.ToString();
-            if (this.connection == null || this.connection.State != ConnectionState.Open)
+            if (!this.OpenConnection())
             {
-                this.OpenConnection();
+                throw this.LastException;
             }
             command.CommandText = sql;
             command.Connection = this.connection;
@@ -674,7 +688,7 @@ namespace WELTAZO
             result = command.ExecuteNonQuery();
             command.Dispose();
 
-            if (result != null)
+            if ((int)result > 0)
             {
                 return true;
             }
