@@ -106,12 +106,17 @@ public class ConfirmationTests
         Db.Run("DELETE FROM claim DELETE FROM orders INSERT INTO claim VALUES (1, 9, ''), (2, 9, '') INSERT INTO orders VALUES (7, 1, 9), (8, 1, 9)", Db.TV2Other);
         foreach (var (letter, status) in new[] { ("H", 0), ("W", 1), ("E", 2), ("N", 3), ("G", 3), ("S", 1), ("Q", 3) })
         {
-            Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdOtherConf", "SeldarioVoucher", "1,", "SeldarioStat", letter, "SeldarioTuropNote", "note " + letter));
+            Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdOtherConf", "SeldarioVoucher", "1,", "SeldarioStat", letter, "SeldarioTuropNote", "note " + letter, "UserCode", "SUP1", "UserPass", "pw"));
             Assert.Equal(new object[] { status, "note " + letter }, Db.Rows("SELECT status, comment FROM claim WHERE inc = 1", Db.TV2Other).Rows[0].ItemArray);
         }
-        Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdOtherConfAuto", "SeldarioVoucher", "2", "SeldarioStat", "E", "SeldarioTuropNote", "auto"));
+        Assert.Equal("CheckUser", Soap.Call<string>(Soap.Service1, "UpdOtherConf", "SeldarioVoucher", "2", "SeldarioStat", "H", "SeldarioTuropNote", "x", "UserCode", "SUP1", "UserPass", "wrong"));
+        Assert.Equal("CheckUser", Soap.Call<string>(Soap.Service1, "UpdOtherConfAuto", "SeldarioVoucher", "2", "SeldarioStat", "H", "SeldarioTuropNote", "x", "UserCode", "SUP1", "UserPass", "wrong"));
+        Assert.Equal("CheckUser", Soap.Call<string>(Soap.Service1, "UpdOtherConfOrder", "SeldarioOrderList", "7,8", "SeldarioStat", "H", "UserCode", "SUP1", "UserPass", "wrong"));
+        Assert.Equal(new object[] { 9, "" }, Db.Rows("SELECT status, comment FROM claim WHERE inc = 2", Db.TV2Other).Rows[0].ItemArray);
+        Assert.Equal(new object[] { 9, 9 }, Db.Column("SELECT status FROM orders", Db.TV2Other));
+        Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdOtherConfAuto", "SeldarioVoucher", "2", "SeldarioStat", "E", "SeldarioTuropNote", "auto", "UserCode", "SUP1", "UserPass", "pw"));
         Assert.Equal(new object[] { 2, "auto" }, Db.Rows("SELECT status, comment FROM claim WHERE inc = 2", Db.TV2Other).Rows[0].ItemArray);
-        Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdOtherConfOrder", "SeldarioOrderList", "7,8", "SeldarioStat", "W"));
+        Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdOtherConfOrder", "SeldarioOrderList", "7,8", "SeldarioStat", "W", "UserCode", "SUP1", "UserPass", "pw"));
         Assert.Equal(new object[] { 1, 1 }, Db.Column("SELECT status FROM orders", Db.TV2Other));
         Assert.Equal(new object[] { 3, 2 }, Db.Column("SELECT status FROM claim ORDER BY inc", Db.TV2Other));
     }

@@ -109,6 +109,7 @@ public class ReservationTests
     public void UpdSendSuppMarksTheReservationsSent()
     {
         Assert.Equal("CheckUser", Soap.Call<string>(Soap.Service1, "UpdSendSupp", "ResNo", "R0001", "UserCode", "SUP1", "UserPass", "wrong"));
+        Assert.Equal("CheckUser", Soap.Call<string>(Soap.Service1, "UpdSendSupp", "ResNo", "R0003", "UserCode", "SUP1,AIR", "UserPass", "pw"));
         Assert.Equal("OK", Soap.Call<string>(Soap.Service1, "UpdSendSupp", "ResNo", "R0001,R0002", "UserCode", "SUP1", "UserPass", "pw"));
         Assert.Empty(GetRezAl());
         Assert.Equal(new object[] { "S", "S", "S", "S", "S", DBNull.Value }, Db.Column("SELECT SendSupplier FROM ResService WHERE SendSupplierDate IS NOT NULL OR Supplier = 'AIR' ORDER BY ResNo, SeqNo"));

@@ -78,7 +78,8 @@ public class Service1Tests
                 ('DE', 'BER', 'C', 1, 'AG2', '2025-03-06', 'CASH', 10, 'EUR', 0, '', 0, NULL, 'N', '', 0, NULL, 'N', 1, 'EUR', 'O', 10, 0, 0, 'N', 1, 0, 0,
                  '', '', '', '', '', '', '', '', 0, NULL)");
         Db.Run(@"INSERT INTO Journal (Market, CP, PayDate, SendToAcc) VALUES ('EN', 'C', '2025-03-07', 1), ('EN', 'D', '2025-03-07', 0), ('EN', 'C', '2025-04-07', 0)");
-        List<TTVJournalItem> Journal(string market) => Call<List<TTVJournalItem>>("GetJournal", "PayDate1", from, "PayDate2", from.AddDays(30), "Market", market, "UserCode", "SUP1", "UserPass", "pw");
+        List<TTVJournalItem> Journal(string market, string pass = "pw") => Call<List<TTVJournalItem>>("GetJournal", "PayDate1", from, "PayDate2", from.AddDays(30), "Market", market, "UserCode", "SUP1", "UserPass", pass);
+        Assert.Empty(Journal("", "wrong"));
         Assert.Equal(new[] { "EN", "DE" }, Journal("").OrderBy(j => j.PayDate).Select(j => j.Market));
         var j1 = Assert.Single(Journal("EN"));
         Assert.Equal(("EN", "IST", 1, "AG1", from.AddDays(4), "C", 125.50m, "EUR", 100.25m, "A", 12, from.AddDays(3), "Y", "R"),
@@ -101,7 +102,16 @@ public class Service1Tests
     public void TestTVDocQueuesTheDocumentRequest()
     {
         Db.Run("DELETE FROM DocReportTmp");
-        Assert.Equal("OK", Call<string>("TestTVDoc", "ResNo", "R0001", "DocType", 5, "AgencyUser", "AU1", "Agency", "AG1"));
+        string TestTVDoc(string pass) => Call<string>("TestTVDoc", "ResNo", "R0001", "DocType", 5, "AgencyUser", "AU1", "Agency", "AG1", "UserCode", "SUP1", "UserPass", pass);
+        Assert.Equal("CheckUser", TestTVDoc("wrong"));
+        Assert.Empty(Db.Rows("SELECT ResNo FROM DocReportTmp").Rows);
+        // The desktop program is not on this machine: the answer is the error of its start, and
+        // each call gives its connection back, so the server's sessions do not grow with the calls.
+        int Sessions() => (int)Db.Column("SELECT COUNT(*) FROM pg_stat_activity WHERE datname = 'GALVOTO'")[0];
+        int before = Sessions();
+        for (int i = 0; i < 3; i++)
+            Assert.Equal("Cannot find the specified file", TestTVDoc("pw"));
+        Assert.InRange(Sessions(), 0, before + 1);
         Assert.Equal(new object[] { "R0001", 5, 0, "AU1", "AG1" }, Db.Rows("SELECT ResNo, DocType, Status, CrtUser, CrtAgency FROM DocReportTmp").Rows[0].ItemArray);
     }
 }

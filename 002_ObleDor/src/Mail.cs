@@ -62,6 +62,7 @@ public static class Mail
 				System.IO.File.Delete(filePath);
 			}
 			msg.Dispose();			
+			client.Dispose();
 		} 
         return result;
 	}

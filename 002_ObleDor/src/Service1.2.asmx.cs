@@ -107,7 +107,7 @@ namespace ObleDor
                                                     new DataBaseParameter("@Accom", od.Accom),
                                                     new DataBaseParameter("@AccomName", od.AccomName),
                                                     new DataBaseParameter("@Room", od.Room),
-                                                    new DataBaseParameter("@RoomName", (od.RoomName.Length > 40 ? od.RoomName.Substring(0, 39) : od.RoomName)),
+                                                    new DataBaseParameter("@RoomName", (od.RoomName.Length > 40 ? od.RoomName.Substring(0, 40) : od.RoomName)),
                                                     new DataBaseParameter("@Board", od.Board),
                                                     new DataBaseParameter("@BoardName", od.BoardName),
                                                     new DataBaseParameter("@Period", od.Period),

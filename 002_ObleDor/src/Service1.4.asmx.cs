@@ -125,7 +125,7 @@ namespace ObleDor
                                     new DataBaseParameter("@Board", sBoard),
                                     new DataBaseParameter("@BegDate",Params.BegDate),
                                     new DataBaseParameter("@EndDate",Params.EndDate),
-                                    new DataBaseParameter("@Explanation",Params.Remark.Length > 100 ? Params.Remark.Substring(0,99):Params.Remark),
+                                    new DataBaseParameter("@Explanation",Params.Remark.Length > 100 ? Params.Remark.Substring(0,100):Params.Remark),
                                     new DataBaseParameter("@PubDate",Params.PubDate),
                                     new DataBaseParameter("@AllotType", sAllotType > -1 ? sAllotType : System.Convert.DBNull),
                                     new DataBaseParameter("@AppType", Params.AppType)
@@ -150,7 +150,7 @@ namespace ObleDor
                                 new DataBaseParameter("@BegDate", Params.BegDate),
                                 new DataBaseParameter("@EndDate", Params.EndDate),
                                 new DataBaseParameter("@PubDate", Params.PubDate),
-                                new DataBaseParameter("@Remark", Params.Remark.Length > 100 ? Params.Remark.Substring(0,99):Params.Remark),
+                                new DataBaseParameter("@Remark", Params.Remark.Length > 100 ? Params.Remark.Substring(0,100):Params.Remark),
                                 new DataBaseParameter("@AllotTypeChk", Params.GarChk),
                                 new DataBaseParameter("@SupplierName", Params.SupplierName),
                                 new DataBaseParameter("@AppType", Params.AppType)

@@ -575,13 +575,13 @@ namespace ObleDor
                             sb.Append("</tr>");
                             sb.Append("<tr style='height:5px'><td></td><td></td></tr>");
                             sb.Append("<tr>");
-                            sb.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Extra Service Dates:</font></b></td>");
+                            sb.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Min Stay Dates:</font></b></td>");
                             sb.AppendFormat("<td><b>{0} - {1}</b></td>", strSDate, strEDate);
                             sb.Append("</tr>");
                             sb.Append("<tr style='height:5px'><td></td><td></td></tr>");
                             sb.Append("<tr>");
                             sb.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Note :</font></b></td>");
-                            sb.AppendFormat("<td><b>{0}</b></td>", "This extra service is Compulsory.");
+                            sb.AppendFormat("<td><b>{0}</b></td>", "This minimum stay is Compulsory.");
                             sb.Append("</tr>");
                             sb.Append("</table>");
 

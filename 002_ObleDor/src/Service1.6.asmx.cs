@@ -562,9 +562,13 @@ namespace ObleDor
         }
 
         [WebMethod]
-        public string TestTVDoc(string ResNo, int DocType, string AgencyUser, string Agency)
+        public string TestTVDoc(string ResNo, int DocType, string AgencyUser, string Agency, string UserCode, string UserPass)
         {
             string ConnString;
+            if (CheckService(UserCode, UserPass) != "OK")
+            {
+                return "CheckUser";
+            }
             ConnString = getConnString("GALVOTO");
             DataBase DB = new DataBase(ConnString);
             try
@@ -584,16 +588,22 @@ namespace ObleDor
 
                 string NewID = NewIDTable.Rows[0]["NewID"].ToString();
                 // Tv hizmet excecute ediliyor 
-                Process p = new Process();
-                p.StartInfo.FileName = "C:\\TV\\TourVISIO.exe";
-                p.StartInfo.Arguments = "/DE /ID:451451 /RN:RU072982 /DT:5";
-                p.Start();
+                using (Process p = new Process())
+                {
+                    p.StartInfo.FileName = "C:\\TV\\TourVISIO.exe";
+                    p.StartInfo.Arguments = "/DE /ID:451451 /RN:RU072982 /DT:5";
+                    p.Start();
+                }
 
                 return NewID;       
             }
-            catch
+            catch (Exception Err)
             {
-                return "OK";
+                return Err.Message;
+            }
+            finally
+            {
+                DB.CloseConnection();
             };
         }
 

@@ -16,6 +16,10 @@ namespace ObleDor
             WELTAZO.DataBase DB = new WELTAZO.DataBase(connStr);
             List<TTVJournalItem> item = new List<TTVJournalItem>();
             bool isMarketNotEmpty = (Market != null && Market.Trim() != "");
+            if (CheckService(UserCode, UserPass) != "OK")
+            {
+                return item;
+            }
 
             try
             {

@@ -327,8 +327,13 @@ namespace ObleDor
         }
 
         [WebMethod]
-        public string UpdOtherConf(string SeldarioVoucher, string SeldarioStat, string SeldarioTuropNote)
+        public string UpdOtherConf(string SeldarioVoucher, string SeldarioStat, string SeldarioTuropNote, string UserCode, string UserPass)
         {
+            if (CheckService(UserCode, UserPass) != "OK")
+            {
+                return "CheckUser";
+            }
+
             string ToSeldarioStat = "";
 
             string conn = getConnString("TV2Other");
@@ -382,8 +387,13 @@ namespace ObleDor
         }
 
         [WebMethod]
-        public string UpdOtherConfAuto(string SeldarioVoucher, string SeldarioStat, string SeldarioTuropNote)
+        public string UpdOtherConfAuto(string SeldarioVoucher, string SeldarioStat, string SeldarioTuropNote, string UserCode, string UserPass)
         {
+            if (CheckService(UserCode, UserPass) != "OK")
+            {
+                return "CheckUser";
+            }
+
             string ToSeldarioStat = "";
 
             string conn = getConnString("TV2Other");
@@ -441,8 +451,13 @@ namespace ObleDor
         }
 
         [WebMethod]
-        public string UpdOtherConfOrder(string SeldarioOrderList, string SeldarioStat)
+        public string UpdOtherConfOrder(string SeldarioOrderList, string SeldarioStat, string UserCode, string UserPass)
         {
+            if (CheckService(UserCode, UserPass) != "OK")
+            {
+                return "CheckUser";
+            }
+
             string ToSeldarioStat = "";
 
             string conn = getConnString("TV2Other");

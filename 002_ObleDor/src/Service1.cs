@@ -89,9 +89,12 @@ namespace ObleDor
         [WebMethod]
         public string UpdSendSupp(string ResNo,string UserCode ,string UserPass)
         {
-            if (CheckService(UserCode, UserPass) != "OK")
+            foreach (string code in UserCode.Split(','))
             {
-                return "CheckUser";
+                if (CheckService(code, UserPass) != "OK")
+                {
+                    return "CheckUser";
+                }
             }
 
             String strConn = getConnString("GALVOTO");
