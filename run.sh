@@ -14,8 +14,8 @@ setup() {
 }
 
 build() {
-    dotnet build "$top/002_ObleDor/ObleDor.csproj" -nologo -v q
-    dotnet build "$top/001_WELTAZO/example/Example.csproj" -nologo -v q
+    dotnet build "$top/ObleDor/ObleDor.csproj" -nologo -v q
+    dotnet build "$top/WELTAZO/example/Example.csproj" -nologo -v q
     dotnet build "$top/stubs/SqlServer/SqlServer.csproj" -nologo -v q
 }
 
@@ -36,16 +36,16 @@ start_all() {
     su postgres -s /bin/sh -c "'$PGBIN/pg_ctl' -D '$RUN/pg/data' -l '$RUN/pg/log' -o '-c listen_addresses=127.0.0.1 -p $PGPORT -k $RUN/pg' start" > /dev/null
     wait_for "$PGPORT" PostgreSQL
 
-    # The SQL Server stand-in, on the address that 002_ObleDor/Data/database.xml names.
+    # The SQL Server stand-in, on the address that ObleDor/Data/database.xml names.
     dotnet "$top/stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll" 127.0.0.1,1433 \
         "Host=127.0.0.1;Port=$PGPORT;Username=postgres" \
-        GALVOTO="$top/002_ObleDor/Data/GALVOTO.sql" TV2Other="$top/002_ObleDor/Data/TV2Other.sql" > "$RUN/standin.log" 2>&1 &
+        GALVOTO="$top/ObleDor/Data/GALVOTO.sql" TV2Other="$top/ObleDor/Data/TV2Other.sql" > "$RUN/standin.log" 2>&1 &
     pids+=($!)
     wait_for 1433 "The SQL Server stand-in"
 
-    fastcgi-mono-server4 /applications=/:"$top/002_ObleDor" /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
+    fastcgi-mono-server4 /applications=/:"$top/ObleDor" /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
     pids+=($!)
-    sed -e "s#RUN/#$RUN/#g" -e "s#APP#$top/002_ObleDor#" "$top/host/nginx.conf" > "$RUN/nginx.conf"
+    sed -e "s#RUN/#$RUN/#g" -e "s#APP#$top/ObleDor#" "$top/host/nginx.conf" > "$RUN/nginx.conf"
     nginx -c "$RUN/nginx.conf" &
     pids+=($!)
     wait_for 9000 fastcgi-mono-server4
