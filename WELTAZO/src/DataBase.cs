@@ -656,10 +656,10 @@ namespace WELTAZO
             return result;
         }
 
-        public bool UpdateRecord(string TableName, Dictionary<string, DataBaseParameter> parameters, string primaryKeyField, int privaryKeyValue)
+        public bool UpdateRecord(string TableName, Dictionary<string, DataBaseParameter> parameters, string primaryKeyField, int primaryKeyValue)
         {
 
-            object result = null;
+            int result;
             SqlCommand command = new SqlCommand();
             string sql = "";
 
@@ -672,7 +672,7 @@ namespace WELTAZO
             }
 
             sql = sql.Substring(0, sql.Length - 1);
-            sql = sql + " Where " + primaryKeyField + " = " + privaryKeyValue.ToString();
+            sql = sql + " Where " + primaryKeyField + " = " + primaryKeyValue.ToString();
             if (!this.OpenConnection())
             {
                 throw this.LastException;
@@ -688,7 +688,7 @@ namespace WELTAZO
             result = command.ExecuteNonQuery();
             command.Dispose();
 
-            if ((int)result > 0)
+            if (result > 0)
             {
                 return true;
             }

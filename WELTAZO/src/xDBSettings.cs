@@ -7,11 +7,10 @@ namespace WELTAZO
     {
         public static Dictionary<string, string> GetConnectionStrings()
         {
-            XmlDocument setingsDoc = new XmlDocument();
-            setingsDoc.XmlResolver = null;
-            setingsDoc.Load("DBSettings.xml");
-            XmlElement settingsRoot = setingsDoc.DocumentElement;
-            XmlNodeList nodes = setingsDoc.GetElementsByTagName("ConnectionString");
+            XmlDocument settingsDoc = new XmlDocument();
+            settingsDoc.XmlResolver = null;
+            settingsDoc.Load("DBSettings.xml");
+            XmlNodeList nodes = settingsDoc.GetElementsByTagName("ConnectionString");
             Dictionary<string, string> connections = new Dictionary<string, string>();
 
             foreach (XmlNode node in nodes)
@@ -24,11 +23,10 @@ namespace WELTAZO
 
         public static string GetConnectionString(string databaseName)
         {
-            XmlDocument setingsDoc = new XmlDocument();
-            setingsDoc.XmlResolver = null;
-            setingsDoc.Load("DBSettings.xml");
-            XmlElement settingsRoot = setingsDoc.DocumentElement;
-            XmlNodeList nodes = setingsDoc.GetElementsByTagName("ConnectionString");
+            XmlDocument settingsDoc = new XmlDocument();
+            settingsDoc.XmlResolver = null;
+            settingsDoc.Load("DBSettings.xml");
+            XmlNodeList nodes = settingsDoc.GetElementsByTagName("ConnectionString");
             string connection = "";
 
             foreach (XmlNode node in nodes)
