@@ -27,12 +27,12 @@ public static class Mail
 		msg.To.Add(toAddress);
 		msg.Subject = subject;
 		msg.IsBodyHtml = true; 
-		Attachment data = null;
+		Attachment attachment = null;
         // A null or empty path means the mail goes without an attachment.
         if (!string.IsNullOrEmpty(filePath))
         {
-            data = new Attachment(filePath);
-            msg.Attachments.Add(data);
+            attachment = new Attachment(filePath);
+            msg.Attachments.Add(attachment);
         }
         msg.Body = body;
 		SmtpClient client = new SmtpClient(host,port);
@@ -52,11 +52,11 @@ public static class Mail
 		}
 		finally
 		{
-			if (data != null) 
+			if (attachment != null) 
 			{
 				// The attachment must be disposed before the delete, because its open stream would
 				// lock the file.
-				data.Dispose();
+				attachment.Dispose();
 				// The attached file is deleted whether or not the send worked, so the caller must
 				// not reuse it.
 				System.IO.File.Delete(filePath);

@@ -79,14 +79,14 @@ namespace ObleDor
                 ///Email yolla
                 try
                 {
-                    string UserSql = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
-                    DataTable UserData = DB.ExecuteDataTable(UserSql);
-                    string Email = UserData.Rows[0]["SystemAdminMails"].ToString();
+                    string AdminMailSql = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
+                    DataTable AdminMailData = DB.ExecuteDataTable(AdminMailSql);
+                    string Email = AdminMailData.Rows[0]["SystemAdminMails"].ToString();
 
-                    string MarketQuery = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-                    DataTable MarketTable = DB.ExecuteDataTable(MarketQuery);
-                    string Market = MarketTable.Rows[0][0].ToString();
-                    if (Market == "0855101")
+                    string CustomRegIDQuery = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
+                    DataTable CustomRegIDTable = DB.ExecuteDataTable(CustomRegIDQuery);
+                    string CustomRegID = CustomRegIDTable.Rows[0][0].ToString();
+                    if (CustomRegID == "0855101")
                     {
                         string EmailQ = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = @UserCode ";
                         DataTable EmailT = DB.ExecuteDataTable(EmailQ, new DataBaseParameter("@UserCode", UserCode));
@@ -125,7 +125,7 @@ namespace ObleDor
                             string Subject = "New Hotel Allotment for " + HotelName;
                             
                             Email = Email.Replace(';', ',');
-                            if (Market != "0970801")
+                            if (CustomRegID != "0970801")
                             {
                                 Mail.SendMail(SmtpUser, Email, Subject, MessageBody, SmtpServer, SmtpPort, SmtpPass);
                             }
@@ -206,14 +206,14 @@ namespace ObleDor
                 ///Email yolla
                 try
                 {
-                    string UserSql = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
-                    DataTable UserData = DB.ExecuteDataTable(UserSql);
-                    string Email = UserData.Rows[0]["SystemAdminMails"].ToString();
+                    string AdminMailSql = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
+                    DataTable AdminMailData = DB.ExecuteDataTable(AdminMailSql);
+                    string Email = AdminMailData.Rows[0]["SystemAdminMails"].ToString();
 
-                    string MarketQuery = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-                    DataTable MarketTable = DB.ExecuteDataTable(MarketQuery);
-                    string Market = MarketTable.Rows[0][0].ToString();
-                    if (Market == "0855101")
+                    string CustomRegIDQuery = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
+                    DataTable CustomRegIDTable = DB.ExecuteDataTable(CustomRegIDQuery);
+                    string CustomRegID = CustomRegIDTable.Rows[0][0].ToString();
+                    if (CustomRegID == "0855101")
                     {
                         string EmailQ = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = @UserCode ";
                         DataTable EmailT = DB.ExecuteDataTable(EmailQ, new DataBaseParameter("@UserCode", UserCode));
@@ -246,7 +246,7 @@ namespace ObleDor
                             string MessageBody = MailMessage.ToString();
                             string Subject = "New Hotel Facility for " + HotelName;
                             Email = Email.Replace(';', ',');
-                            if (Market != "0970801")
+                            if (CustomRegID != "0970801")
                             {
                                 Mail.SendMail(SmtpUser, Email, Subject, MessageBody, SmtpServer, SmtpPort, SmtpPass);
                             }
@@ -329,13 +329,13 @@ namespace ObleDor
                 ///Email yolla
                 try
                 {
-                    string UserSql = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
-                    DataTable UserData = DB.ExecuteDataTable(UserSql);
-                    string Email = UserData.Rows[0]["SystemAdminMails"].ToString();
-                    string MarketQuery = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-                    DataTable MarketTable = DB.ExecuteDataTable(MarketQuery);
-                    string Market = MarketTable.Rows[0][0].ToString();
-                    if (Market == "0855101")
+                    string AdminMailSql = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
+                    DataTable AdminMailData = DB.ExecuteDataTable(AdminMailSql);
+                    string Email = AdminMailData.Rows[0]["SystemAdminMails"].ToString();
+                    string CustomRegIDQuery = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
+                    DataTable CustomRegIDTable = DB.ExecuteDataTable(CustomRegIDQuery);
+                    string CustomRegID = CustomRegIDTable.Rows[0][0].ToString();
+                    if (CustomRegID == "0855101")
                     {
                         string EmailQ = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = @UserCode ";
                         DataTable EmailT = DB.ExecuteDataTable(EmailQ, new DataBaseParameter("@UserCode", UserCode));
@@ -368,7 +368,7 @@ namespace ObleDor
                             string MessageBody = MailMessage.ToString();
                             string Subject = "New Hotel Room Facility for " + HotelName;
                             Email = Email.Replace(';', ',');
-                            if (Market != "0970801")
+                            if (CustomRegID != "0970801")
                             {
                                 Mail.SendMail(SmtpUser, Email, Subject, MessageBody, SmtpServer, SmtpPort, SmtpPass);
                             }

@@ -89,20 +89,20 @@ namespace ObleDor
                                            From ResMain R (NOLOCK) 
                                            Join ResCust C (NOLOCK) on R.ResNo = C.ResNo 
                                            Where C.Leader ='Y' and R.ResNo = @ResNo";
-                            DataTable banaRefDT = db.ExecuteDataTable(strSQL, new DataBaseParameter("@ResNo", resNo));
+                            DataTable dtReservation = db.ExecuteDataTable(strSQL, new DataBaseParameter("@ResNo", resNo));
 
                             string AgencyUser = "";
-                            string confStat = banaRefDT.Rows[0]["ConfStat"].ToString();
-                            string resNo2 = banaRefDT.Rows[0]["ResNo"].ToString();
-                            string market = banaRefDT.Rows[0]["Market"].ToString();
-                            string agency = banaRefDT.Rows[0]["Agency"].ToString();                            
-                            AgencyUser = banaRefDT.Rows[0]["AgencyUser"].ToString();
-                            string DepCity = banaRefDT.Rows[0]["DepCity"].ToString();                            
-                            string ArrCity = banaRefDT.Rows[0]["ArrCity"].ToString();                            
-                            string BegDate = Convert.ToDateTime(banaRefDT.Rows[0]["BegDate"]).ToString("dd.MM.yyyy");
-                            string EndDate = Convert.ToDateTime(banaRefDT.Rows[0]["EndDate"]).ToString("dd.MM.yyyy");
-                            string Name = banaRefDT.Rows[0]["Name"].ToString();
-                            string SurName = banaRefDT.Rows[0]["SurName"].ToString();
+                            string confStat = dtReservation.Rows[0]["ConfStat"].ToString();
+                            string resNo2 = dtReservation.Rows[0]["ResNo"].ToString();
+                            string market = dtReservation.Rows[0]["Market"].ToString();
+                            string agency = dtReservation.Rows[0]["Agency"].ToString();                            
+                            AgencyUser = dtReservation.Rows[0]["AgencyUser"].ToString();
+                            string DepCity = dtReservation.Rows[0]["DepCity"].ToString();                            
+                            string ArrCity = dtReservation.Rows[0]["ArrCity"].ToString();                            
+                            string BegDate = Convert.ToDateTime(dtReservation.Rows[0]["BegDate"]).ToString("dd.MM.yyyy");
+                            string EndDate = Convert.ToDateTime(dtReservation.Rows[0]["EndDate"]).ToString("dd.MM.yyyy");
+                            string Name = dtReservation.Rows[0]["Name"].ToString();
+                            string SurName = dtReservation.Rows[0]["SurName"].ToString();
 
                             if (AgencyUser != "")
                             {

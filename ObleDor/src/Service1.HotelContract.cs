@@ -27,10 +27,10 @@ namespace ObleDor
             string ConnString = getConnString("GALVOTO");
             DataBase db = new DataBase(ConnString);
 
-            string halefil = "";
-            string halename = "";
-            string begefil = "";
-            string endefil = "";
+            string supplierName = "";
+            string hotelName = "";
+            string begDate = "";
+            string endDate = "";
             string strMessage;
 
             string sQuery;
@@ -67,10 +67,10 @@ namespace ObleDor
                                                              new DataBaseParameter("@Day2", fo.Day2),
                                                              new DataBaseParameter("@Remark", fo.Remark),
                                                              new DataBaseParameter("@WeekendDays", fo.WeekendDays));
-                            halefil = fo.SupplierName;
-                            halename = fo.HotelName;
-                            begefil = Convert.ToDateTime(fo.BegDate).ToString("dd.MM.yyyy");
-                            endefil = Convert.ToDateTime(fo.EndDate).ToString("dd.MM.yyyy");
+                            supplierName = fo.SupplierName;
+                            hotelName = fo.HotelName;
+                            begDate = Convert.ToDateTime(fo.BegDate).ToString("dd.MM.yyyy");
+                            endDate = Convert.ToDateTime(fo.EndDate).ToString("dd.MM.yyyy");
 
                             MasRecID = Convert.ToInt32(dt.Rows[0][0].ToString());
                         }
@@ -364,22 +364,22 @@ namespace ObleDor
                                 sbm.Append("<table border=\"0\">");
                                 sbm.Append(string.Format("<tr>"));
                                 sbm.Append(string.Format("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Supplier Name :</font></b></td>"));
-                                sbm.Append(string.Format("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(halefil)));
+                                sbm.Append(string.Format("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(supplierName)));
                                 sbm.Append(string.Format("</tr>"));
                                 sbm.Append(string.Format("<tr style='height:5px'><td></td><td></td></tr>"));
                                 sbm.Append(string.Format("<tr>"));
                                 sbm.Append(string.Format("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Hotel Name :</font></b></td>"));
-                                sbm.Append(string.Format("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(halename)));
+                                sbm.Append(string.Format("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(hotelName)));
                                 sbm.Append(string.Format("</tr>"));
                                 sbm.Append(string.Format("<tr style='height:5px'><td></td><td></td></tr>"));
                                 sbm.Append(string.Format("<tr>"));
                                 sbm.Append(string.Format("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Contract Dates:</font></b></td>"));
-                                sbm.Append(string.Format("<td><b>{0} - {1}</b></td>", begefil, endefil));
+                                sbm.Append(string.Format("<td><b>{0} - {1}</b></td>", begDate, endDate));
                                 sbm.Append(string.Format("</tr>"));
                                 sbm.Append("</table>");
 
                                 string body = sbm.ToString();
-                                string subject = "New Hotel Contract for " + halename;
+                                string subject = "New Hotel Contract for " + hotelName;
 
                                 strMails = strMails.Replace(';', ',');
 

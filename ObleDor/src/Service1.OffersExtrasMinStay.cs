@@ -36,7 +36,7 @@ namespace ObleDor
                 return "CheckUser";
             }
 
-            string connStr = @getConnString("GALVOTO"); 
+            string connStr = getConnString("GALVOTO"); 
 
 
 
@@ -159,20 +159,20 @@ namespace ObleDor
                 try
                 {
                     string sqlsystem = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
-                    DataTable dt10 = MyConnection.ExecuteDataTable(sqlsystem);
-                    string mailTo = dt10.Rows[0]["SystemAdminMails"].ToString();
+                    DataTable dtAdminMails = MyConnection.ExecuteDataTable(sqlsystem);
+                    string mailTo = dtAdminMails.Rows[0]["SystemAdminMails"].ToString();
 
 
 
-                    string strworldmar = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-                    DataTable dtworldmar = MyConnection.ExecuteDataTable(strworldmar);
-                    string str1 = dtworldmar.Rows[0][0].ToString();
+                    string strCustomRegID = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
+                    DataTable dtCustomRegID = MyConnection.ExecuteDataTable(strCustomRegID);
+                    string customRegID = dtCustomRegID.Rows[0][0].ToString();
 
                     // When CustomRegID matches this value, the recipient switches from the system
                     // administrators to the email2 of the supplier whose handling code, or own
                     // code, equals the calling UserCode. If that supplier has no row, Rows[0]
                     // throws and no mail is sent.
-                    if (str1 == "0855101")
+                    if (customRegID == "0855101")
                     {
                         string sqlemail = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = @UserCode ";
                         DataTable dtemail = MyConnection.ExecuteDataTable(sqlemail, new DataBaseParameter[] { new DataBaseParameter("@UserCode", UserCode) });
@@ -226,7 +226,7 @@ namespace ObleDor
                             mailTo = mailTo.Replace(';', ',');
                             // When CustomRegID equals this value, the email is built but never
                             // sent.
-                            if (str1 != "0970801")
+                            if (customRegID != "0970801")
                             {
                                 Mail.SendMail(smtpAccount, mailTo, mailSubject, mailBody, smtpServer, Port, smtpPassword, null);
                             }
@@ -284,7 +284,7 @@ namespace ObleDor
                 return "CheckUser";
             }
 
-            string connStr = @getConnString("GALVOTO"); 
+            string connStr = getConnString("GALVOTO"); 
 
 
 
@@ -363,16 +363,16 @@ namespace ObleDor
                 try
                 {
                     string sqlsystem = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
-                    DataTable dt10 = MyConnection.ExecuteDataTable(sqlsystem);
-                    string mailTo = dt10.Rows[0]["SystemAdminMails"].ToString();
+                    DataTable dtAdminMails = MyConnection.ExecuteDataTable(sqlsystem);
+                    string mailTo = dtAdminMails.Rows[0]["SystemAdminMails"].ToString();
 
-                    string strworldmar = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-                    DataTable dtworldmar = MyConnection.ExecuteDataTable(strworldmar);
-                    string str1 = dtworldmar.Rows[0][0].ToString();
+                    string strCustomRegID = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
+                    DataTable dtCustomRegID = MyConnection.ExecuteDataTable(strCustomRegID);
+                    string customRegID = dtCustomRegID.Rows[0][0].ToString();
 
                     // This chooses the recipient the same way as in OtherSpoSend. It depends on
                     // the CustomRegID value and the caller's UserCode.
-                    if (str1 == "0855101")
+                    if (customRegID == "0855101")
                     {
                         string sqlemail = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = @UserCode ";
                         DataTable dtemail = MyConnection.ExecuteDataTable(sqlemail, new DataBaseParameter[] { new DataBaseParameter("@UserCode", UserCode) });
@@ -422,7 +422,7 @@ namespace ObleDor
                             string mailBody = sb.ToString();
                             string mailSubject = "New Hotel Extra Service for " + strSeldarioHotelName;
                             mailTo = mailTo.Replace(';', ',');
-                            if (str1 != "0970801")
+                            if (customRegID != "0970801")
                             {
                                 Mail.SendMail(smtpAccount, mailTo, mailSubject, mailBody, smtpServer, Port, smtpPassword, null);
                             }
@@ -467,7 +467,7 @@ namespace ObleDor
                 return "CheckUser";
             }
 
-            string connStr = @getConnString("GALVOTO");
+            string connStr = getConnString("GALVOTO");
 
 
             DataBase MyConnection = new DataBase(connStr);
@@ -530,16 +530,16 @@ namespace ObleDor
                 try
                 {
                     string sqlsystem = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
-                    DataTable dt10 = MyConnection.ExecuteDataTable(sqlsystem);
-                    string mailTo = dt10.Rows[0]["SystemAdminMails"].ToString();
+                    DataTable dtAdminMails = MyConnection.ExecuteDataTable(sqlsystem);
+                    string mailTo = dtAdminMails.Rows[0]["SystemAdminMails"].ToString();
 
-                    string strworldmar = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-                    DataTable dtworldmar = MyConnection.ExecuteDataTable(strworldmar);
-                    string str1 = dtworldmar.Rows[0][0].ToString();
+                    string strCustomRegID = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
+                    DataTable dtCustomRegID = MyConnection.ExecuteDataTable(strCustomRegID);
+                    string customRegID = dtCustomRegID.Rows[0][0].ToString();
 
                     // The recipient is chosen the same way as in the other methods, depending on
                     // the CustomRegID value.
-                    if (str1 == "0855101")
+                    if (customRegID == "0855101")
                     {
                         string sqlemail = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = @UserCode ";
                         DataTable dtemail = MyConnection.ExecuteDataTable(sqlemail, new DataBaseParameter[] { new DataBaseParameter("@UserCode", UserCode) });
@@ -589,7 +589,7 @@ namespace ObleDor
                             string mailBody = sb.ToString();
                             string mailSubject = "New Hotel Min Stay for " + strSeldarioHotelName;
                             mailTo = mailTo.Replace(';', ',');
-                            if (str1 != "0970801")
+                            if (customRegID != "0970801")
                             {
                                 Mail.SendMail(smtpAccount, mailTo, mailSubject, mailBody, smtpServer, Port, smtpPassword, null);
                             }

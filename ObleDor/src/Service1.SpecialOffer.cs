@@ -29,10 +29,10 @@ namespace ObleDor
                 // header and every earlier detail row.
                 db.BeginTransaction(IsolationLevel.ReadUncommitted);
                                 
-                string supplierSende = "";
-                string hotelnameSende = "";
-                string sdatesb = "";
-                string edatesb = "";
+                string supplierName = "";
+                string hotelName = "";
+                string begDate = "";
+                string endDate = "";
 
                 foreach (SeldarioBaslik SeldarioBaslik in SeldarioBaslikParam)
                 {
@@ -67,14 +67,14 @@ namespace ObleDor
                         // several headers, only the last one inserted gets detail rows; with an
                         // empty header list, MasRecID keeps whatever value it already held.
                         MasRecID = Convert.ToInt32(dtSELDARIO.Rows[0][0].ToString());
-                        supplierSende = SeldarioBaslik.SupplierName;
-                        hotelnameSende = SeldarioBaslik.HotelName;
+                        supplierName = SeldarioBaslik.SupplierName;
+                        hotelName = SeldarioBaslik.HotelName;
                         // BegDate and EndDate go through Convert.ToDateTime and are formatted as
                         // two-digit day, two-digit month and four-digit year, separated by dots.
                         // They are only used in the mail body. A bad value throws, and the header
                         // insert is rolled back with the error returned.
-                        sdatesb = Convert.ToDateTime(SeldarioBaslik.BegDate).ToString("dd.MM.yyyy");
-                        edatesb = Convert.ToDateTime(SeldarioBaslik.EndDate).ToString("dd.MM.yyyy");
+                        begDate = Convert.ToDateTime(SeldarioBaslik.BegDate).ToString("dd.MM.yyyy");
+                        endDate = Convert.ToDateTime(SeldarioBaslik.EndDate).ToString("dd.MM.yyyy");
                     }
                     catch (Exception ex)
                     {
@@ -228,9 +228,9 @@ namespace ObleDor
                     // This matches only an empty-string Market, while the next query also accepts
                     // NULL. With no matching row, Rows[0] throws into the swallowing catch and no
                     // mail is sent.
-                    string SystemAdminMailSqlx = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
-                    DataTable dtSystemAdminMailx = db.ExecuteDataTable(SystemAdminMailSqlx);
-                    string SystemAdminMailx = dtSystemAdminMailx.Rows[0]["SystemAdminMails"].ToString();
+                    string SystemAdminMailSql = "Select SystemAdminMails from ParamSystem (NOLOCK) Where Market = ''";
+                    DataTable dtSystemAdminMail = db.ExecuteDataTable(SystemAdminMailSql);
+                    string SystemAdminMail = dtSystemAdminMail.Rows[0]["SystemAdminMails"].ToString();
 
                     string CustomRegIDsql = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
                     DataTable CustomRegIDdt = db.ExecuteDataTable(CustomRegIDsql);
@@ -243,10 +243,10 @@ namespace ObleDor
                     {
                         string handlingEmailsql = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = @UserCode ";
                         DataTable handlingEmailsqldt = db.ExecuteDataTable(handlingEmailsql, new DataBaseParameter("@UserCode", UserCode ?? ""));
-                        SystemAdminMailx = handlingEmailsqldt.Rows[0]["email2"].ToString();
+                        SystemAdminMail = handlingEmailsqldt.Rows[0]["email2"].ToString();
                     }
 
-                    if (SystemAdminMailx != "")
+                    if (SystemAdminMail != "")
                     {
                         string sqlSmtpAyar = "Select SMTPServer, SMTPPort, SMTPAccount, SMTPPass, SMTPauth From ParamSystem (NOLOCK) where Market='' ";
                         DataTable dtSmtpAyar = db.ExecuteDataTable(sqlSmtpAyar);
@@ -262,37 +262,37 @@ namespace ObleDor
                         // sent. SMTPauth is read but not passed on.
                         if (SMTPServer != "" && SMTPAccount != "" && SMTPPass != "")
                         {
-                            System.Text.StringBuilder sbx = new System.Text.StringBuilder();
-                            sbx.Append("<p align=\"center\"><b><font color=\"#000000\" size=\"4\">New Hotel SPO</font></b></p>");
-                            sbx.Append("<table border=\"0\">");
-                            sbx.Append("<tr>");
-                            sbx.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Supplier Name :</font></b></td>");
+                            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+                            sb.Append("<p align=\"center\"><b><font color=\"#000000\" size=\"4\">New Hotel SPO</font></b></p>");
+                            sb.Append("<table border=\"0\">");
+                            sb.Append("<tr>");
+                            sb.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Supplier Name :</font></b></td>");
                             // Supplier and hotel names come from the caller and are HTML-encoded
                             // before they go into the body. The dates are fixed-format strings and
                             // are inserted as they are.
-                            sbx.AppendFormat("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(supplierSende)); //supplierName
-                            sbx.Append("</tr>");
-                            sbx.Append("<tr style='height:5px'><td></td><td></td></tr>");
-                            sbx.Append("<tr>");
-                            sbx.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Hotel Name :</font></b></td>");
-                            sbx.AppendFormat("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(hotelnameSende)); //hotelname
-                            sbx.Append("</tr>");
-                            sbx.Append("<tr style='height:5px'><td></td><td></td></tr>");
-                            sbx.Append("<tr>");
-                            sbx.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> SPO Dates:</font></b></td>");
-                            sbx.AppendFormat("<td><b>{0} - {1}</b></td>", sdatesb, edatesb); //sdatesb
-                            sbx.Append("</tr>");
-                            sbx.Append("</table>");
-                            string MailBodySendx = sbx.ToString();
+                            sb.AppendFormat("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(supplierName));
+                            sb.Append("</tr>");
+                            sb.Append("<tr style='height:5px'><td></td><td></td></tr>");
+                            sb.Append("<tr>");
+                            sb.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> Hotel Name :</font></b></td>");
+                            sb.AppendFormat("<td><b>{0}</b></td>", HttpUtility.HtmlEncode(hotelName));
+                            sb.Append("</tr>");
+                            sb.Append("<tr style='height:5px'><td></td><td></td></tr>");
+                            sb.Append("<tr>");
+                            sb.Append("<td width=\"120px\" style='text-align:right' bgcolor=\"#FF6600\"><b><font color=\"#FFFFFF\"> SPO Dates:</font></b></td>");
+                            sb.AppendFormat("<td><b>{0} - {1}</b></td>", begDate, endDate);
+                            sb.Append("</tr>");
+                            sb.Append("</table>");
+                            string MailBodySend = sb.ToString();
                             // The subject uses the raw hotel name. Only the body is HTML.
-                            string MailSubjectx = "New Hotel SPO for " + hotelnameSende;
+                            string MailSubject = "New Hotel SPO for " + hotelName;
                             // The stored list may be separated by semicolons. Mail.SendMail is
                             // given a comma-separated list instead.
-                            SystemAdminMailx = SystemAdminMailx.Replace(';', ',');
+                            SystemAdminMail = SystemAdminMail.Replace(';', ',');
                             // For this CustomRegID the mail is built but never sent.
                             if (CustomRegID != "0970801")
                             {
-                                Mail.SendMail(SMTPAccount, SystemAdminMailx, MailSubjectx, MailBodySendx, SMTPServer, SMTPPort, SMTPPass, null);
+                                Mail.SendMail(SMTPAccount, SystemAdminMail, MailSubject, MailBodySend, SMTPServer, SMTPPort, SMTPPass, null);
                             }
                         }
                     }

@@ -7,7 +7,6 @@ using System.Web.Services;
 using WELTAZO;
 using System.Data;
 using System.Net.Mail;
-using ObleDor;
 
 namespace ObleDor
 {
@@ -34,10 +33,10 @@ namespace ObleDor
                 dDataBase.BeginTransaction(IsolationLevel.ReadUncommitted);
 
                 string strSQL = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-                DataTable dtDDBMaster = dDataBase.ExecuteDataTable(strSQL);
+                DataTable dtCustomRegID = dDataBase.ExecuteDataTable(strSQL);
                 // This assumes a ParamSystem row with a null or empty Market. If there is none,
                 // Rows[0] throws and the outer catch returns that exception's message.
-                string CustomRegID = dtDDBMaster.Rows[0][0].ToString();
+                string CustomRegID = dtCustomRegID.Rows[0][0].ToString();
 
                 foreach (StopSaleList Params in StopSaleParam)
                 {
@@ -103,22 +102,22 @@ namespace ObleDor
                             // which is written as DBNull below.
                             if (Params.GarChk == "N")
                             { sAllotType = 2; }
-                            string strSQLCount = string.Empty;
+                            string strSQLInsert = string.Empty;
                             // The first two IDs use an insert without ValidOnlyHotel. The
                             // remaining mapped ID also sets ValidOnlyHotel to 0.
                             if (CustomRegID == "0970801" || CustomRegID == "1210601")
                             {
-                                strSQLCount = @" insert into StopSale (Hotel,Room,Accom,Board,Market,Agency,BegDate,EndDate,Supplier,Explanation,PubDate,Status,DispMsg,MayIgnore,PriceListNo,AppType,Location,AllotType,CrtDate,CrtUser,ChgDate,ChgUser,ForTV,ForB2B,ForB2C,Resource,MinNight,MaxNight,FromCity,HotelCat)
+                                strSQLInsert = @" insert into StopSale (Hotel,Room,Accom,Board,Market,Agency,BegDate,EndDate,Supplier,Explanation,PubDate,Status,DispMsg,MayIgnore,PriceListNo,AppType,Location,AllotType,CrtDate,CrtUser,ChgDate,ChgUser,ForTV,ForB2B,ForB2C,Resource,MinNight,MaxNight,FromCity,HotelCat)
                                                 Values (@Hotel,@Room,@Accom,@Board,'','',@BegDate,@EndDate,'',@Explanation,@PubDate,'Y','','N',NULL,@AppType,NULL,@AllotType,GetDate(),'ADMIN',NULL,'',1,1,1,1,NULL,NULL,NULL,NULL) ";
                             }
                             else
                             {
-                                strSQLCount = @" insert into StopSale (Hotel,Room,Accom,Board,Market,Agency,BegDate,EndDate,Supplier,Explanation,PubDate,Status,DispMsg,MayIgnore,PriceListNo,AppType,Location,AllotType,CrtDate,CrtUser,ChgDate,ChgUser,ForTV,ForB2B,ForB2C,Resource,MinNight,MaxNight,FromCity,HotelCat,ValidOnlyHotel)
+                                strSQLInsert = @" insert into StopSale (Hotel,Room,Accom,Board,Market,Agency,BegDate,EndDate,Supplier,Explanation,PubDate,Status,DispMsg,MayIgnore,PriceListNo,AppType,Location,AllotType,CrtDate,CrtUser,ChgDate,ChgUser,ForTV,ForB2B,ForB2C,Resource,MinNight,MaxNight,FromCity,HotelCat,ValidOnlyHotel)
                                                 Values (@Hotel,@Room,@Accom,@Board,'','',@BegDate,@EndDate,'',@Explanation,@PubDate,'Y','','N',NULL,@AppType,NULL,@AllotType,GetDate(),'ADMIN',NULL,'',1,1,1,1,NULL,NULL,NULL,NULL,0) ";
                             }
                             // Remark is read here without a null check, so a null Remark throws
                             // and rolls back the whole batch.
-                            dDataBase.ExecuteNoneQuery(strSQLCount, new DataBaseParameter[] {
+                            dDataBase.ExecuteNoneQuery(strSQLInsert, new DataBaseParameter[] {
                                     new DataBaseParameter("@Hotel", sHotel),
                                     new DataBaseParameter("@Room", sRoom),
                                     new DataBaseParameter("@Accom", sAccom),
@@ -281,8 +280,8 @@ namespace ObleDor
                                 // no mail is sent.
                                 if (CustomRegID == "0855101")
                                 {
-                                    string stropSQL = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = '" + (UserCode ?? "").Replace("'", "''") + "' ";
-                                    DataTable dtEmail = dDataBase.ExecuteDataTable(stropSQL);
+                                    string strEmailSQL = "select email2 from Supplier (NOLOCK) where dbo.IsEmpty(HandlingSupplier,Code) = '" + (UserCode ?? "").Replace("'", "''") + "' ";
+                                    DataTable dtEmail = dDataBase.ExecuteDataTable(strEmailSQL);
                                     Emails = dtEmail.Rows[0]["email2"].ToString();
                                 }
 

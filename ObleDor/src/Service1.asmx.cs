@@ -15,7 +15,7 @@ namespace ObleDor
         public List<TTVReservationResult> GetRezAl(string Supplier, string UserCode, string UserPass, string WebResNo, int resDateOpt, string resBegDateStr, int SplitToOperator)
         {
             
-            System.Data.DataTable dT1;
+            System.Data.DataTable dtReservations;
             List<TTVReservationResult> ListReturn = new List<TTVReservationResult>();
             TTVReservationResult tTVReservationResult = new TTVReservationResult();
 
@@ -24,16 +24,16 @@ namespace ObleDor
                 return ListReturn;
             }
 
-            string[] sendResNoList = Supplier.Split(',');
-            string Not1 = "";
-            foreach (string s1 in sendResNoList)
+            string[] supplierCodes = Supplier.Split(',');
+            string supplierList = "";
+            foreach (string supplierCode in supplierCodes)
             {
-                if (s1.Length > 10)
+                if (supplierCode.Length > 10)
                 {
                     return null;
                 }
-                if (Not1 != "") Not1 += ",";
-                Not1 += "'" + s1.Replace("'", "''") + "'";
+                if (supplierList != "") supplierList += ",";
+                supplierList += "'" + supplierCode.Replace("'", "''") + "'";
             }
 
             string sendDayCount = "30";
@@ -73,7 +73,7 @@ namespace ObleDor
                       "                ( (ServiceType IN ('RENTING') ) AND ('" + CustomRegID + "' IN ('0525501','1433301')) ) OR " +
                       "                ( ServiceType IN (SELECT Code FROM [Service] s WHERE  [TYPE] = 'U' AND '" + CustomRegID + "' IN ('0525501','1433301') ) ) ) and " +
                       "                isnull(SS.SendSupplier,'W') = 'W' and " +
-                      "                ( dbo.IsEmpty(SSup.HandlingSupplier, SSup.Code) in (" + Not1 + ") ) ) ";
+                      "                ( dbo.IsEmpty(SSup.HandlingSupplier, SSup.Code) in (" + supplierList + ") ) ) ";
 
             Sql += " and IsNull(R.SendInComing,'W') <> 'N' ";
             Sql += " and OBJECT_ID('TempDB.dbo.##ER_'+R.ResNo) is Null ";
@@ -81,14 +81,14 @@ namespace ObleDor
             Sql += " and GetDate()<=DATEADD(day, " + sendDayCount + ", R.EndDate)  ";
             Sql += " and R.Complete = 1 ";
             Sql += " and R.ResStat <> 9 ";
-            Sql += " and ((( dbo.IsEmpty(Sup.HandlingSupplier, Sup.Code) in (" + Not1 + ") ) " +
+            Sql += " and ((( dbo.IsEmpty(Sup.HandlingSupplier, Sup.Code) in (" + supplierList + ") ) " +
                        " and (not S.ServiceType in ('FLIGHT','TRANSPORT')))" +
                        "  or (S.ServiceType in ('FLIGHT','TRANSPORT') and " +
                        "  exists(Select * from ResService (NOLOCK) " +
-                       "  where ResNo = S.ResNo and dbo.IsEmpty(Sup.HandlingSupplier, Sup.Code) in (" + Not1 + ") and " +
+                       "  where ResNo = S.ResNo and dbo.IsEmpty(Sup.HandlingSupplier, Sup.Code) in (" + supplierList + ") and " +
                        "  S.ServiceType not in ('VISA','INSURANCE'))))" +
                        "  and " +
-                       " 0 = case when IsNull((Select Top 1 SendOptDate From Supplier (NOLOCK) Where dbo.IsEmpty(HandlingSupplier, Code) in (" + Not1 + ")),0) = 0 then 0 " +
+                       " 0 = case when IsNull((Select Top 1 SendOptDate From Supplier (NOLOCK) Where dbo.IsEmpty(HandlingSupplier, Code) in (" + supplierList + ")),0) = 0 then 0 " +
                        "               else case when IsNull(R.OptDate,0) = 0 then 0 else 1 end " +
                        "          end ";
 
@@ -372,12 +372,12 @@ namespace ObleDor
                    " left join Flight ArrF (nolock) on ArrF.Code = Case when S.TrfAt = 0 then S.TrfArr else Null end " +
                    " left join Hotel  ArrH (nolock) on ArrH.Code = Case when S.TrfAt = 1 then S.TrfArr else Null end " +
                    " left join Location ArrL (nolock) on ArrL.RecID = Case when S.TrfAt = 2 then S.TrfArr else Null end " +
-                   " Where Exists(Select * From #ResList Where ResNo=R.ResNo) and ((( dbo.IsEmpty(Sup.HandlingSupplier, Sup.Code) in (" + Not1 + ") ) " +
+                   " Where Exists(Select * From #ResList Where ResNo=R.ResNo) and ((( dbo.IsEmpty(Sup.HandlingSupplier, Sup.Code) in (" + supplierList + ") ) " +
                                                           " and (not S.ServiceType in ('FLIGHT','TRANSPORT'))) " +
                                                           " or (S.ServiceType in ('FLIGHT','TRANSPORT') and " +
                                                           " exists(Select * from ResService (NOLOCK)" +
                                                           "           join Supplier sSup (nolock) on SSup.Code = ResService.Supplier " +
-                                                           "          where ResNo = S.ResNo and dbo.IsEmpty(sSup.HandlingSupplier, sSup.Code) in (" + Not1 + ") and " +
+                                                           "          where ResNo = S.ResNo and dbo.IsEmpty(sSup.HandlingSupplier, sSup.Code) in (" + supplierList + ") and " +
                                                           " S.ServiceType not in ('VISA','INSURANCE'))))" +
                     "                   ";
 
@@ -467,13 +467,13 @@ namespace ObleDor
 
                        " Where OBJECT_ID('TempDB.dbo.##ER_'+R.ResNo) is Null and GetDate()>DATEADD(SECOND, 31, R.RecCrtDate) and " +
                        " GetDate()<=DATEADD(day, 30, R.EndDate) and R.ResStat <> 9 and S.ServiceType in ('FLIGHT') " +
-                       " and GETDATE()>= IsNull(R.OptDate,0) and exists (Select * From Location (NOLOCK) Where RecID in (R.DepCity,R.ArrCity) and Country in (Select Country from Location (NOLOCK) Where RecID in (Select Location from Supplier (NOLOCK) Where dbo.IsEmpty(HandlingSupplier,Code) in (" + Not1 + ") ) )) ";
+                       " and GETDATE()>= IsNull(R.OptDate,0) and exists (Select * From Location (NOLOCK) Where RecID in (R.DepCity,R.ArrCity) and Country in (Select Country from Location (NOLOCK) Where RecID in (Select Location from Supplier (NOLOCK) Where dbo.IsEmpty(HandlingSupplier,Code) in (" + supplierList + ") ) )) ";
             }
 
             Sql += " order by R.ResNo desc, C.CustNo, S.BegDate, S.SeqNo, S.Service ";
 
-            dT1 = MyDB.ExecuteDataTable(Sql);
-            foreach (System.Data.DataRow dr in dT1.Rows)
+            dtReservations = MyDB.ExecuteDataTable(Sql);
+            foreach (System.Data.DataRow dr in dtReservations.Rows)
             {
                 tTVReservationResult = new TTVReservationResult();
                 if (CustomRegID == "0970801")

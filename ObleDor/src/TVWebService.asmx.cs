@@ -56,8 +56,8 @@ namespace ObleDor
             DataBase dbClass = new DataBase(getConnString("GALVOTO"));
 
             string control = "NO";
-            string sendR = "";
-            string sendT = "";
+            string allowSendRes = "";
+            string sendType = "";
 
             try
             {
@@ -75,12 +75,12 @@ namespace ObleDor
                 }
                 else
                 {
-                    sendR = dt.Rows[0]["AllowSendRes"].ToString();
-                    sendT = dt.Rows[0]["SendType"].ToString();
+                    allowSendRes = dt.Rows[0]["AllowSendRes"].ToString();
+                    sendType = dt.Rows[0]["SendType"].ToString();
 
                     // Both conditions must hold. For example, AllowSendRes "Y" with SendType "2"
                     // is still refused.
-                    if ((sendR != "Y") || (sendT != "3"))
+                    if ((allowSendRes != "Y") || (sendType != "3"))
                     {
                         control = "NO";
                     }
