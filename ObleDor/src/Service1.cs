@@ -102,8 +102,8 @@ namespace ObleDor
             dbLocal.OpenConnection();
             dbLocal.BeginTransaction(IsolationLevel.ReadUncommitted);
             string strSql = " Select CustomRegID from ParamSystem (NOLOCK) where IsNull(Market,'') = '' ";
-            DataTable dtResMain = dbLocal.ExecuteDataTable(strSql);
-            string iTourCode = dtResMain.Rows[0][0].ToString();
+            DataTable dtParamSystem = dbLocal.ExecuteDataTable(strSql);
+            string iTourCode = dtParamSystem.Rows[0][0].ToString();
 
             if (iTourCode == "0970801" && ResNo.IndexOf("|||") > -1)
             {
